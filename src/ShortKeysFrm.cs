@@ -257,6 +257,7 @@ namespace ZenbeDex.HotkeyControl
                         hotkeyParam[a] = myForm.dataGridView.Rows[a].Cells[0].Value + "," + myForm.dataGridView.Rows[a].Cells[1].Value;
                     }
                 }
+                myForm.Dispose();
             }
             
             //  Display header 

@@ -59,8 +59,10 @@ namespace ZenbeDex.HotkeyControl.Tests
             string[] entries = { "go,Open" }, pluginParams = new string[0];
             object[] choices = null;
             string description = null;
+            Form shown = null;
             WhenOpen(DialogTitle, dialog =>
             {
+                shown = dialog;
                 DataGridView grid = dialog.Controls.OfType<DataGridView>().Single();
                 choices = ((DataGridViewComboBoxColumn)grid.Columns[1]).Items.Cast<object>().ToArray();
                 description = dialog.Controls["DescriptionTxt"].Text;
@@ -73,6 +75,7 @@ namespace ZenbeDex.HotkeyControl.Tests
             Assert.Equal(expected, entries);
             Assert.Equal(new object[] { "Open", "Close" }, choices);
             Assert.Contains("three seconds", description);
+            Assert.True(shown.IsDisposed);
         }
 
         [Theory]
