@@ -343,6 +343,16 @@ namespace ZenbeDex.HotkeyControl
                             }
                         }
                     }
+                    else
+                    {
+                        // Presses made while a modifier is held are taken into the baseline, so
+                        // they are not added once it is released.
+                        for (int a = 48; a < 91; a++)
+                        {
+                            if (a == 58) a = 65;
+                            cmb[a] = Math.Abs(GetKeyState(a)) % 2;
+                        }
+                    }
                 }
             }
 

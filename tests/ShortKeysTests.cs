@@ -105,20 +105,22 @@ namespace ZenbeDex.HotkeyControl.Tests
             Assert.Equal(new[] { kept + ",Open" }, entries);
         }
 
-        // Types keys on the X display once Run has begun watching, with a pause between keys.
-        static void TypeLater(string keys)
+        // Runs xdotool on the X display once Run has begun watching.
+        static void TypeLater(string xdotool)
         {
             new Thread(() =>
             {
                 Thread.Sleep(700);
-                Process.Start("xdotool", "type --delay 300 " + keys).WaitForExit();
+                Process.Start("xdotool", xdotool).WaitForExit();
             }).Start();
         }
 
         [Theory]
-        [InlineData("abc,Open", "Hotkey run: Open", false)]
-        [InlineData("abc,", "", true)]
-        public void RunRunsTheHotkeyOfATypedShortKey(string entry, string printed, bool message)
+        [InlineData("abc,Open", "type --delay 300 abc", "Hotkey run: Open", false)]
+        [InlineData("abc,", "type --delay 300 abc", "", true)]
+        // A key pressed while Ctrl is held is not part of the typed word.
+        [InlineData("abc,Open", "keydown ctrl sleep 0.3 key x sleep 0.3 keyup ctrl type --delay 200 abc", "Hotkey run: Open", false)]
+        public void RunRunsTheHotkeyOfATypedShortKey(string entry, string xdotool, string printed, bool message)
         {
             IHCtrl plugin = LoadPlugin();
             bool shown = false;
@@ -129,7 +131,7 @@ namespace ZenbeDex.HotkeyControl.Tests
             {
                 using (WhenOpen(MessageTitle, box => { shown = true; box.Close(); }))
                 {
-                    TypeLater("abc");
+                    TypeLater(xdotool);
                     plugin.Run(new[] { "xy,Close", entry });
                 }
             }
