@@ -223,7 +223,7 @@ namespace ZenbeDex.HotkeyControl
             static extern int GetDesktopWindow();
 
             string[] ShortKeysArray;
-            Int32[] cmb = new Int32[256];
+            Int32[] keyToggleStates = new Int32[256];
 
         #endregion
 
@@ -270,14 +270,14 @@ namespace ZenbeDex.HotkeyControl
             public void Load(string[] pluginParam) { }
 
             //  Run  
-            DateTime m_dt;
+            DateTime m_stopTime;
             public void Run(string[] hotkeyParam)
             {
-                StringBuilder s1 = new StringBuilder(10);
+                StringBuilder typedWord = new StringBuilder(10);
                 int keyState;
                 // Typing is watched for three seconds; UnLoad ends the loop early by resetting
-                // m_dt to now.
-                m_dt = DateTime.Now.AddSeconds(Convert.ToDouble(3));
+                // m_stopTime to now.
+                m_stopTime = DateTime.Now.AddSeconds(Convert.ToDouble(3));
                 // Gives focus to the desktop before reading keys, followed by a short pause.
                 SetForegroundWindow(GetDesktopWindow());
                 System.Threading.Thread.Sleep(100);
@@ -291,12 +291,12 @@ namespace ZenbeDex.HotkeyControl
                     // those codes equal the ASCII characters '0'-'9' and 'A'-'Z'.
                     if (a == 58) a = 65;
                     // GetKeyState's low bit is the toggle state, which flips on each press, so a
-                    // change against the baseline in cmb means the key was pressed once since the
-                    // last scan.
-                    cmb[a] = Math.Abs(GetKeyState(a)) % 2;
+                    // change against the baseline in keyToggleStates means the key was pressed
+                    // once since the last scan.
+                    keyToggleStates[a] = Math.Abs(GetKeyState(a)) % 2;
                 }
 
-                while (System.DateTime.Now < m_dt)
+                while (System.DateTime.Now < m_stopTime)
                 {
                     System.Threading.Thread.Sleep(50);
                     // Keys are read only while neither Windows key (91, 92), Shift (16), Ctrl (17)
@@ -310,10 +310,10 @@ namespace ZenbeDex.HotkeyControl
                             Application.DoEvents();
                             if (a == 58) a = 65;
                             keyState = Math.Abs(GetKeyState(a)) % 2;
-                            if (keyState != cmb[a])
+                            if (keyState != keyToggleStates[a])
                             {
-                                s1.Append( Convert.ToChar(a));
-                                cmb[a] = keyState;
+                                typedWord.Append( Convert.ToChar(a));
+                                keyToggleStates[a] = keyState;
 
                                 for (int b = 0; b < hotkeyParam.Length; b++)
                                 {
@@ -321,7 +321,7 @@ namespace ZenbeDex.HotkeyControl
                                     // Letters are appended in upper case because the key codes are
                                     // capitals, so the stored word is upper-cased before
                                     // comparing; an empty word never matches.
-                                    if (ShortKeysArray[0] != "" && ShortKeysArray[0].ToUpperInvariant() == s1.ToString())
+                                    if (ShortKeysArray[0] != "" && ShortKeysArray[0].ToUpperInvariant() == typedWord.ToString())
                                     {
                                         // A trailing comma means the row was saved with an empty
                                         // hotkey cell.
@@ -350,14 +350,14 @@ namespace ZenbeDex.HotkeyControl
                         for (int a = 48; a < 91; a++)
                         {
                             if (a == 58) a = 65;
-                            cmb[a] = Math.Abs(GetKeyState(a)) % 2;
+                            keyToggleStates[a] = Math.Abs(GetKeyState(a)) % 2;
                         }
                     }
                 }
             }
 
             //  Unload  
-            public void UnLoad() { m_dt = System.DateTime.Now; }
+            public void UnLoad() { m_stopTime = System.DateTime.Now; }
 
         #endregion
     
