@@ -277,7 +277,7 @@ namespace ZenbeDex.HotkeyControl
                 int keyState;
                 // Typing is watched for three seconds; UnLoad ends the loop early by resetting
                 // m_stopTime to now.
-                m_stopTime = DateTime.Now.AddSeconds(Convert.ToDouble(3));
+                m_stopTime = DateTime.Now.AddSeconds(3);
                 // Gives focus to the desktop before reading keys, followed by a short pause.
                 SetForegroundWindow(GetDesktopWindow());
                 System.Threading.Thread.Sleep(100);
