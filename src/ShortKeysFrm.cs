@@ -299,11 +299,11 @@ namespace ZenbeDex.HotkeyControl
                 while (System.DateTime.Now < m_stopTime)
                 {
                     System.Threading.Thread.Sleep(50);
-                    // Keys are read only while neither Windows key (91, 92), Shift (16), Ctrl (17)
-                    // nor Alt (18) is held, so keys pressed as part of a modifier chord are not
-                    // added to the typed word.
-                    if (GetAsyncKeyState(92) == 0 && GetAsyncKeyState(91) == 0 && GetAsyncKeyState(16) == 0
-                        && GetAsyncKeyState(17) == 0 && GetAsyncKeyState(18) == 0)
+                    // Keys are read only while neither Windows key, Shift, Ctrl nor Alt is held, so
+                    // keys pressed as part of a modifier chord are not added to the typed word.
+                    if (GetAsyncKeyState((int)Keys.RWin) == 0 && GetAsyncKeyState((int)Keys.LWin) == 0
+                        && GetAsyncKeyState((int)Keys.ShiftKey) == 0 && GetAsyncKeyState((int)Keys.ControlKey) == 0
+                        && GetAsyncKeyState((int)Keys.Menu) == 0)
                     {
                         for (int a = 48; a < 91; a++)
                         {
