@@ -222,7 +222,7 @@ namespace ZenbeDex.HotkeyControl
             [System.Runtime.InteropServices.DllImport("user32.dll")]
             static extern int GetDesktopWindow();
 
-            string[] ShortKeysArray;
+            string[] shortKeyEntry;
             Int32[] keyToggleStates = new Int32[256];
 
         #endregion
@@ -317,17 +317,17 @@ namespace ZenbeDex.HotkeyControl
 
                                 for (int b = 0; b < hotkeyParam.Length; b++)
                                 {
-                                    ShortKeysArray = hotkeyParam[b].Split(new string[1] { "," }, StringSplitOptions.None);
+                                    shortKeyEntry = hotkeyParam[b].Split(new string[1] { "," }, StringSplitOptions.None);
                                     // Letters are appended in upper case because the key codes are
                                     // capitals, so the stored word is upper-cased before
                                     // comparing; an empty word never matches.
-                                    if (ShortKeysArray[0] != "" && ShortKeysArray[0].ToUpperInvariant() == typedWord.ToString())
+                                    if (shortKeyEntry[0] != "" && shortKeyEntry[0].ToUpperInvariant() == typedWord.ToString())
                                     {
                                         // A trailing comma means the row was saved with an empty
                                         // hotkey cell.
                                         if (!hotkeyParam[b].EndsWith(","))
                                         {               
-                                            PluginHelper.RunHotkey(ShortKeysArray[1]);
+                                            PluginHelper.RunHotkey(shortKeyEntry[1]);
                                             return;
                                         }
                                         else
